@@ -1,0 +1,28 @@
+namespace Ralvivia.PEXIP.Api.EntitiesMigrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.4.0")]
+    public sealed partial class V0106 : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(V0106));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "202102041348462_InitialCreate"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}
