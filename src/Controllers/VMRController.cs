@@ -211,6 +211,7 @@ namespace Ralvivia.PEXIP.Api.Controllers
             Log.Verbose("CloseMeeting called for customer " + c.Code + ", meetingid " + Id);
 
             var meeting = db.Meetings
+                .Include(m => m.AssignedRoom)
                 .Where(m => m.Id == meetingId && m.Customer.Id == c.Id && m.Deleted == false).FirstOrDefault();
 
             if (meeting != null)
@@ -302,10 +303,11 @@ namespace Ralvivia.PEXIP.Api.Controllers
             //Templates not yet implemented!
             DateTime notbefore = participant.Meeting.NotBefore;
             // Um 1.su fundina virk, hafa þeir hæft 2 tímum fyrr
-            if (participant.Meeting.Title.ToLower().Contains("rýni") && participant.Meeting.Customer.Code.ToLower() == "virk")
+            var decryptedTitle = Encryption.Decrypt(participant.Meeting.Title, participant.Meeting.Id.ToString());
+            if (decryptedTitle.ToLower().Contains("rýni") && participant.Meeting.Customer.Code.ToLower() == "virk")
             {               
                 notbefore = notbefore.AddMinutes(-120);
-                var title = Encryption.Decrypt(participant.Meeting.Title, participant.Meeting.Id.ToString());
+                var title = decryptedTitle;
                 if (participant.IsHost)
                 {
                     Log.Verbose("Title " + title + ", meetingID " + participant.Meeting.Id.ToString() + ", host " + participant.Name);

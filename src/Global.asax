@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="Ralvivia.PEXIP.Api.WebApiApplication" Language="C#" %>
