@@ -65,10 +65,12 @@ done
 echo "service on http://127.0.0.1:$HTTP_PORT/ (logs in $RUN and src/App_Data)"
 
 if [ "${1:-}" = test ]; then
-    export SERVICE_URL="http://127.0.0.1:$HTTP_PORT" PLATFORM_URL="http://127.0.0.1:$PLATFORM_PORT"
+    export SERVICE_URL="http://127.0.0.1:$HTTP_PORT" PLATFORM_URL="http://127.0.0.1:$PLATFORM_PORT" SQLSERVER_STANDIN="$ROOT/stubs/sqlserver/server.py"
     export SERVICE_LOG="$ROOT/src/App_Data/api-log.txt" SQL_DATA="$RUN/database.sqlite"
+    set +e
     dotnet test "$ROOT/tests/Ralvivia.PEXIP.Api.Tests.csproj" --logger "console;verbosity=normal" 2>&1 | tee "$RUN/test.log"
     status=${PIPESTATUS[0]}
+    set -e
     passed=$(grep -c '^\s*Passed ' "$RUN/test.log" || true)
     failed=$(grep -c '^\s*Failed ' "$RUN/test.log" || true)
     echo "$passed passed, $failed failed"
