@@ -638,7 +638,8 @@ class Connection(threading.Thread):
                     out += b"\x79" + struct.pack("<i", 0) + done(0xFE, 0)
                 else:
                     out += done(0xFD, 0)
-            except SqlError as e:
+            except Exception as e:  # a shape the stand-in does not serve answers as SQL Server would
+                e = e if isinstance(e, SqlError) else SqlError(102, "The stand-in cannot serve this statement: %r" % e)
                 log("  ERROR %d: %s" % (e.number, e))
                 out += error_token(e.number, str(e)) + done(0xFE if rpc else 0xFD, 0x02)
             self.send(out)
@@ -672,8 +673,8 @@ def main():
     if args.run:
         try:
             run_file(args.data, args.run)
-        except SqlError as e:
-            print("Msg %d: %s" % (e.number, e), file=sys.stderr)
+        except Exception as e:
+            print("Msg %d: %s" % (getattr(e, "number", 102), e), file=sys.stderr)
             sys.exit(1)
         return
     server = socket.socket(socket.AF_INET, socket.SOCK_STREAM)
