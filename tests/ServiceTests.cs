@@ -80,9 +80,11 @@ namespace Ralvivia.PEXIP.Api.Tests
             Assert.Equal(errorCode, (string)JToken.Parse(response.Content.ReadAsStringAsync().Result)["ErrorCode"]);
         }
 
+        private static string NewCode() => "c" + Guid.NewGuid().ToString("N").Substring(0, 10);
+
         private string NewCustomer(string code = null, int rooms = 0, int poolSize = 3)
         {
-            code = code ?? "c" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            code = code ?? NewCode();
             string key = "key-" + Guid.NewGuid();
             Assert.Equal(HttpStatusCode.NoContent, Post("Management/NewCustomer", service.ManagementKey, new
             {
@@ -209,7 +211,7 @@ namespace Ralvivia.PEXIP.Api.Tests
         [Fact]
         public void CloseMeeting_ByIdAndByReferenceNo_MarksTheAssignedRoomForDeletion()
         {
-            string code = "c" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            string code = NewCode();
             string key = NewCustomer(code, rooms: 2);
             var first = CreateMeeting(key, "close-1", DateTime.Now.AddMinutes(-1));
             var second = CreateMeeting(key, "close-2", DateTime.Now.AddMinutes(-1));
@@ -241,7 +243,7 @@ namespace Ralvivia.PEXIP.Api.Tests
         [Fact]
         public void MeetingRedirect_BeforeTheStartWaitsThenAssignsARoomAndPushesTheSettings()
         {
-            string code = "c" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            string code = NewCode();
             string key = NewCustomer(code, rooms: 1);
             var early = CreateMeeting(key, "join-1", DateTime.Now.AddHours(1));
             var redirected = CreateMeeting(key, "join-2", DateTime.Now.AddHours(1), redirect: "https://example.org/wait");
@@ -330,7 +332,7 @@ namespace Ralvivia.PEXIP.Api.Tests
         [Fact]
         public void GetCustomers_ListsCustomersWithTheirApiKeysBlanked()
         {
-            string code = "c" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            string code = NewCode();
             NewCustomer(code);
 
             var customers = Json(Get("Management/GetCustomers", service.ManagementKey));
@@ -353,7 +355,7 @@ namespace Ralvivia.PEXIP.Api.Tests
         [Fact]
         public void NewStock_AddsAFreeRoomAndGetStockNeedCountsIt()
         {
-            string code = "c" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            string code = NewCode();
             NewCustomer(code, poolSize: 5);
             Assert.Equal(5, (int)Json(Get("Management/GetStockNeed?customerCode=" + code, service.ManagementKey)));
 
@@ -379,7 +381,7 @@ namespace Ralvivia.PEXIP.Api.Tests
         [Fact]
         public void MarkRoomDeleted_TakesTheRoomOffTheDeletionList()
         {
-            string code = "c" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            string code = NewCode();
             string key = NewCustomer(code, rooms: 1);
             var meeting = CreateMeeting(key, "mark-1", DateTime.Now.AddMinutes(-1));
             Get(JoinLink(meeting, 0), null);

@@ -158,15 +158,9 @@ def translate(tokens, rowcount):
             literal = text[1:] if text[0] in "nN" else text
             if GUID_RE.match(literal[1:-1]):
                 literal = literal.upper()
-            if (out and out[-1][1] == "+") or nxt[1] == "+":
-                if out and out[-1][1] == "+":
-                    out[-1] = ("op", "||")
-                if nxt[1] == "+":
-                    out.append(("str", literal))
-                    out.append(("op", "||"))
-                    i += 2
-                    continue
             out.append(("str", literal))
+        elif text == "+" and ((out and out[-1][0] == "str") or nxt[0] == "str"):
+            out.append(("op", "||"))  # string + string concatenates
         elif kind == "var":
             if text.upper() == "@@ROWCOUNT":
                 out.append(("num", str(rowcount)))
@@ -327,7 +321,7 @@ class Session:
         return self.execute_batch(proc[1], local)
 
     def create_procedure(self, tokens):
-        name = [t for t in tokens[2:] if t[1] not in (".",) and t[1].lower() not in ("[dbo]", "dbo")][0][1].strip("[]")
+        name = next(t[1].strip("[]") for t in tokens[2:] if t[1] != "." and t[1].lower() not in ("[dbo]", "dbo"))
         at = next(i for i, t in enumerate(tokens) if upper(t) == "AS")
         params = " ".join(t[1].lower() for t in tokens[:at] if t[0] == "var")
         body = tokens[at + 1:]
@@ -649,7 +643,6 @@ class Connection(threading.Thread):
 
 def run_file(path, script):
     """Runs a T-SQL file batch by batch (batches end at GO lines), printing result rows."""
-    global DATABASE_NAME
     session = Session(path)
     with open(script, encoding="utf-8-sig") as f:
         batches = re.split(r"^\s*GO\s*$", f.read(), flags=re.M | re.I)
