@@ -206,6 +206,12 @@ namespace Ralvivia.PEXIP.Api.Tests
             Assert.Equal((string)meeting["Id"], (string)byReference["Id"]);
             Assert.Equal("Carl Host", (string)byReference["Participants"].Single()["Name"]);
             Assert.Single(Json(Get("VMR/RequestMeeting?Id=" + meeting["Id"], key))["Participants"]);
+
+            AssertError(Post("VMR/UpdateMeeting", key, new
+            {
+                ReferenceNo = "update-1", Title = "Third change", NotBefore = DateTime.Now.AddDays(2),
+                Participants = new object[] { new { Name = "Carl Host", IsHost = true, ReferenceNo = "update-1-new" }, new { Name = "Dora", IsHost = false } }
+            }), HttpStatusCode.BadRequest, "ERR#05");
         }
 
         [Fact]
@@ -215,8 +221,8 @@ namespace Ralvivia.PEXIP.Api.Tests
             string key = NewCustomer(code, rooms: 2);
             var first = CreateMeeting(key, "close-1", DateTime.Now.AddMinutes(-1));
             var second = CreateMeeting(key, "close-2", DateTime.Now.AddMinutes(-1));
-            Assert.Equal(HttpStatusCode.MovedPermanently, Get(JoinLink(first, 0), null).StatusCode);
-            Assert.Equal(HttpStatusCode.MovedPermanently, Get(JoinLink(second, 0), null).StatusCode);
+            Assert.Equal(HttpStatusCode.TemporaryRedirect, Get(JoinLink(first, 0), null).StatusCode);
+            Assert.Equal(HttpStatusCode.TemporaryRedirect, Get(JoinLink(second, 0), null).StatusCode);
             Assert.Empty(RoomsToDelete(code));
 
             Assert.Equal(HttpStatusCode.NoContent, Post("VMR/CloseMeeting?Id=" + first["Id"], key).StatusCode);
@@ -259,8 +265,8 @@ namespace Ralvivia.PEXIP.Api.Tests
             var host = Get(JoinLink(started, 0), null);
             var guest = Get(JoinLink(started, 1), null);
 
-            Assert.Equal(HttpStatusCode.MovedPermanently, host.StatusCode);
-            Assert.Equal(HttpStatusCode.MovedPermanently, guest.StatusCode);
+            Assert.Equal(HttpStatusCode.TemporaryRedirect, host.StatusCode);
+            Assert.Equal(HttpStatusCode.TemporaryRedirect, guest.StatusCode);
             string hostUrl = host.Headers.Location.AbsoluteUri;
             Assert.EndsWith("/host?name=Anna%20Host", hostUrl);
             Assert.Equal(hostUrl.Replace("/host?name=Anna%20Host", "/guest?name=Bob%20Guest"), guest.Headers.Location.AbsoluteUri);
@@ -282,7 +288,7 @@ namespace Ralvivia.PEXIP.Api.Tests
             Assert.Equal(HttpStatusCode.OK, Get(JoinLink(other, 0), null).StatusCode);
             var join = Get(JoinLink(review, 1), null);
 
-            Assert.Equal(HttpStatusCode.MovedPermanently, join.StatusCode);
+            Assert.Equal(HttpStatusCode.TemporaryRedirect, join.StatusCode);
             Assert.EndsWith("/guest?name=Bob%20Guest", join.Headers.Location.AbsoluteUri);
             var settings = PlatformSettings(join);
             Assert.Equal(1024, (int)settings["max_callrate_in"]);
@@ -295,7 +301,7 @@ namespace Ralvivia.PEXIP.Api.Tests
             string key = NewCustomer(rooms: 1);
             var first = CreateMeeting(key, "full-1", DateTime.Now.AddMinutes(-1));
             var second = CreateMeeting(key, "full-2", DateTime.Now.AddMinutes(-1));
-            Assert.Equal(HttpStatusCode.MovedPermanently, Get(JoinLink(first, 0), null).StatusCode);
+            Assert.Equal(HttpStatusCode.TemporaryRedirect, Get(JoinLink(first, 0), null).StatusCode);
 
             AssertError(Get(JoinLink(second, 0), null), HttpStatusCode.ServiceUnavailable, "ERR#07");
             AssertError(Get("VMR/MeetingRedirect?KEY=" + Guid.NewGuid(), null), HttpStatusCode.NotFound, "ERR#06");
@@ -317,7 +323,7 @@ namespace Ralvivia.PEXIP.Api.Tests
             {
                 service.SetPlatformUser(ServiceFixture.PlatformUser, ServiceFixture.PlatformPassword);
             }
-            Assert.Equal(HttpStatusCode.MovedPermanently, Get(JoinLink(other, 0), null).StatusCode);
+            Assert.Equal(HttpStatusCode.TemporaryRedirect, Get(JoinLink(other, 0), null).StatusCode);
         }
 
         [Fact]
@@ -397,12 +403,13 @@ namespace Ralvivia.PEXIP.Api.Tests
         [Fact]
         public void HealthCheck_IsOkOnlyOnceEverySystemHasSentAHeartbeat()
         {
-            Assert.Equal(HttpStatusCode.NoContent, Post("Management/HealthHeartbeat?system=MeetingPlatform", null).StatusCode);
-            Assert.Equal(HttpStatusCode.NoContent, Post("Management/HealthHeartbeat?system=NewStockSchedule", null).StatusCode);
+            AssertError(Post("Management/HealthHeartbeat?system=MeetingPlatform", null), HttpStatusCode.Unauthorized, "ERR#01");
+            Assert.Equal(HttpStatusCode.NoContent, Post("Management/HealthHeartbeat?system=MeetingPlatform", service.ManagementKey).StatusCode);
+            Assert.Equal(HttpStatusCode.NoContent, Post("Management/HealthHeartbeat?system=NewStockSchedule", service.ManagementKey).StatusCode);
             var missing = Get("Management/HealthCheck", null);
             Assert.Equal(HttpStatusCode.ServiceUnavailable, missing.StatusCode);
 
-            Assert.Equal(HttpStatusCode.NoContent, Post("Management/HealthHeartbeat?system=CleanupRoomSchedule", null).StatusCode);
+            Assert.Equal(HttpStatusCode.NoContent, Post("Management/HealthHeartbeat?system=CleanupRoomSchedule", service.ManagementKey).StatusCode);
 
             var status = Json(Get("Management/HealthCheck", null));
             Assert.True((bool)status["OverallStatus"]);
@@ -434,7 +441,7 @@ namespace Ralvivia.PEXIP.Api.Tests
                 HttpStatusCode.BadRequest, "ERR#05");
 
             Get(JoinLink(meeting, 0), null);
-            AssertError(Post("VMR/UpdateMeeting", key, Order("valid-1", DateTime.Now)), HttpStatusCode.NotFound, "ERR#08");
+            AssertError(Post("VMR/UpdateMeeting", key, Order("valid-1", DateTime.Now)), HttpStatusCode.Conflict, "ERR#08");
         }
     }
 }

@@ -159,6 +159,10 @@ namespace Ralvivia.PEXIP.Api.Controllers
             var getMyCurrentStockCount = db.RoomStock.Where(rs => rs.Customer.Code == customerCode &&
                               rs.AssignedMeeting == null && rs.MarkForDeletion == false && rs.Deleted == false).Count();
             var customerData = db.Customers.Where(ro => ro.Code == customerCode).FirstOrDefault();
+            if (customerData == null)
+            {
+                throw ErrorHandling.ExitAndShowError(Request, HttpStatusCode.NotFound, "ERR#06", "The requested item was not found! ");
+            }
             var poolSize = customerData.RoomPoolSize;
             return poolSize - getMyCurrentStockCount;
 
@@ -212,6 +216,7 @@ namespace Ralvivia.PEXIP.Api.Controllers
         public void HealthHeartbeat(string system)
         {
             if (string.IsNullOrEmpty(system)) throw new ArgumentNullException(nameof(system));
+            ApiSecurityHelper.CheckRequestAuthorization(Request, true);
             Log.Verbose("HealthHeartbeat " + system);
             var hb = db.HealthStatus.OrderByDescending(p => p.DateCreated).FirstOrDefault();
             if (hb == null)
@@ -237,6 +242,15 @@ namespace Ralvivia.PEXIP.Api.Controllers
 
             }
             db.SaveChanges();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

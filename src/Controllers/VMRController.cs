@@ -132,7 +132,7 @@ namespace Ralvivia.PEXIP.Api.Controllers
 
             if (meetingModel.AssignedRoom != null)
             {
-                throw ErrorHandling.ExitAndShowError(Request, HttpStatusCode.NotFound, "ERR#08",
+                throw ErrorHandling.ExitAndShowError(Request, HttpStatusCode.Conflict, "ERR#08",
                     "Updates are not allowed after a meeting has started!");
             }
 
@@ -186,7 +186,11 @@ namespace Ralvivia.PEXIP.Api.Controllers
                         newParticipants.Add(newPart);
                     }
                 }
-                //else participant is invalid!
+                else
+                {
+                    throw ErrorHandling.ExitAndShowError(Request, HttpStatusCode.BadRequest, "ERR#05",
+                        "The specified payload is invalid! Might be missing a required property or exceed maximum values.");
+                }
             }
 
             //Find removed participants
@@ -328,7 +332,7 @@ namespace Ralvivia.PEXIP.Api.Controllers
                 if (string.IsNullOrEmpty(participant.Meeting.NotBeforeRedirect))
                 {
                     var result = new HttpResponseMessage(HttpStatusCode.OK);
-                    result.Content = new StringContent("<body>Fundurinn getur ekki hafist fyrr en " + notbefore.ToString("dd MMM yyyy hh:mm", CultureInfo.InvariantCulture) + " </body>");
+                    result.Content = new StringContent("<body>Fundurinn getur ekki hafist fyrr en " + notbefore.ToString("dd MMM yyyy HH:mm", CultureInfo.InvariantCulture) + " </body>");
                     result.Content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("text/html");
                     return result;
                 }
@@ -401,7 +405,7 @@ namespace Ralvivia.PEXIP.Api.Controllers
             string Name = Encryption.Decrypt(participant.Name, participant.Id.ToString());
             url = url.Replace("[NAME]", Uri.EscapeDataString(Name ?? string.Empty));
 
-            var responseNew = Request.CreateResponse(HttpStatusCode.MovedPermanently);
+            var responseNew = Request.CreateResponse(HttpStatusCode.TemporaryRedirect);
             responseNew.Headers.Location = new Uri(url);
             return responseNew;
         }
@@ -527,5 +531,14 @@ namespace Ralvivia.PEXIP.Api.Controllers
             }
         }
         #endregion
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 }

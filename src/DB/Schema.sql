@@ -81,7 +81,7 @@ AS
 BEGIN
 	declare @customerID int
 	Set @customerID  = (Select top 1 customer_id from Meetings where Id = @MeetingId)
-    Update RoomStock Set AssignedMeeting_Id = @MeetingId, AssignmentTime = GetDate() where Id = (Select top 1 Id from RoomStock  with (rowlock)  where Customer_Id = @customerID  and Deleted = 0 and MarkForDeletion = 0 and isnull(AssignedMeeting_Id,'00000000-0000-0000-0000-000000000000') = '00000000-0000-0000-0000-000000000000')
+    Update RoomStock Set AssignedMeeting_Id = @MeetingId, AssignmentTime = GetDate() where Id = (Select top 1 Id from RoomStock  with (updlock, readpast, rowlock)  where Customer_Id = @customerID  and Deleted = 0 and MarkForDeletion = 0 and isnull(AssignedMeeting_Id,'00000000-0000-0000-0000-000000000000') = '00000000-0000-0000-0000-000000000000')
     Select * from RoomStock where AssignedMeeting_Id = @MeetingId --Skilar tómu ef það var ekkert herbergi til 
 END
 GO

@@ -7,15 +7,15 @@ namespace Ralvivia.PEXIP.Api.EntitiesMigrations
     {
         public override void Up()
         {
-            // Id is not an identity, so the application must supply each guid. Host and Username
-            // are required, and nothing limits the number of rows.
+            // Id is not an identity, so the application must supply each guid. Username and
+            // Password are required, and nothing limits the number of rows.
             CreateTable(
                 "dbo.PEXIPConfig",
                 c => new
                     {
                         Id = c.Guid(nullable: false, identity: false),
-                        Host = c.String(nullable: false),
                         Username = c.String(nullable: false),
+                        Password = c.String(nullable: false),
                     })
                 .PrimaryKey(t => t.Id);
             

@@ -183,7 +183,9 @@ def translate(tokens, rowcount):
             i += 3
             continue
         elif word == "WITH" and nxt[1] == "(" and upper(tokens[i + 2]) in TABLE_HINTS:
-            i += 4
+            while tokens[i][1] != ")":
+                i += 1
+            i += 1
             continue
         elif word == "CAST" and nxt[1] == "(":
             # CAST(x AS type): SQLite picks affinity by substring, so only INTEGER and TEXT go through.
