@@ -15,9 +15,9 @@ namespace Ralvivia.PEXIP.Api.EntitiesMigrations
                     {
                         Id = c.Int(nullable: false, identity: true),
                         ApiKey = c.String(nullable: false, maxLength: 255),
-                        ApiLock = c.String(maxLength: 20),
+                        Code = c.String(maxLength: 20),
                         ApiName = c.String(nullable: false, maxLength: 255),
-                        BaseUrl = c.Boolean(nullable: false),
+                        ManagementAPI = c.Boolean(nullable: false),
                         RatelimitCallPerSecond = c.Int(nullable: false),
                         MinimumInterval = c.Int(nullable: false),
                     })
@@ -29,10 +29,10 @@ namespace Ralvivia.PEXIP.Api.EntitiesMigrations
                 c => new
                     {
                         Id = c.Guid(nullable: false),
-                        Heartbeat_UtcDate = c.DateTime(nullable: false),
-                        Metering_UtcDate = c.DateTime(nullable: false),
-                        CriticalProcess_UtcDate = c.DateTime(nullable: false),
-                        StatisticLog_UtcDate = c.DateTime(nullable: false),
+                        LastMeetingPlatformHeartbeet = c.DateTime(nullable: false),
+                        LatestNewStockScheduleHeartbeet = c.DateTime(nullable: false),
+                        LatestCleanupRoomScheduleHeartbeet = c.DateTime(nullable: false),
+                        DateCreated = c.DateTime(nullable: false),
                     })
                 .PrimaryKey(t => t.Id);
             
@@ -41,13 +41,13 @@ namespace Ralvivia.PEXIP.Api.EntitiesMigrations
                 c => new
                     {
                         Id = c.Guid(nullable: false),
-                        ServiceTag = c.String(maxLength: 100),
-                        Name = c.String(nullable: false),
-                        NameFr = c.String(maxLength: 100),
-                        CreateOn = c.DateTime(nullable: false),
-                        Jvb = c.String(nullable: false),
-                        Status = c.Boolean(nullable: false),
-                        LastUpdate = c.DateTime(nullable: false),
+                        ReferenceNo = c.String(maxLength: 100),
+                        Title = c.String(nullable: false),
+                        Template = c.String(maxLength: 100),
+                        NotBefore = c.DateTime(nullable: false),
+                        NotBeforeRedirect = c.String(nullable: false),
+                        Deleted = c.Boolean(nullable: false),
+                        DateCreated = c.DateTime(nullable: false),
                         Customer_Id = c.Int(nullable: false),
                     })
                 .PrimaryKey(t => t.Id)
@@ -59,14 +59,14 @@ namespace Ralvivia.PEXIP.Api.EntitiesMigrations
                 c => new
                     {
                         Id = c.Guid(nullable: false),
-                        Name = c.String(nullable: false, maxLength: 255),
-                        ServiceTag = c.String(nullable: false, maxLength: 255),
-                        EndPointType = c.String(nullable: false, maxLength: 255),
-                        Description = c.String(nullable: false, maxLength: 255),
-                        CreateOn = c.DateTime(),
-                        Status = c.Boolean(nullable: false),
-                        VutState = c.Boolean(nullable: false),
-                        LastUpdate = c.DateTime(nullable: false),
+                        ManagementHost = c.String(nullable: false, maxLength: 255),
+                        ResourceUrl = c.String(nullable: false, maxLength: 255),
+                        MeetingHostUrl = c.String(nullable: false, maxLength: 255),
+                        MeetingGuestUrl = c.String(nullable: false, maxLength: 255),
+                        AssignmentTime = c.DateTime(),
+                        MarkForDeletion = c.Boolean(nullable: false),
+                        Deleted = c.Boolean(nullable: false),
+                        DateCreated = c.DateTime(nullable: false),
                         Customer_Id = c.Int(nullable: false),
                         AssignedMeeting_Id = c.Guid(),
                     })
@@ -81,9 +81,9 @@ namespace Ralvivia.PEXIP.Api.EntitiesMigrations
                 c => new
                     {
                         Id = c.Guid(nullable: false),
-                        HostJid = c.String(nullable: false),
-                        Email = c.String(maxLength: 100),
-                        LockState = c.Boolean(nullable: false),
+                        Name = c.String(nullable: false),
+                        ReferenceNo = c.String(maxLength: 100),
+                        IsHost = c.Boolean(nullable: false),
                         Meeting_Id = c.Guid(nullable: false),
                     })
                 .PrimaryKey(t => t.Id)
