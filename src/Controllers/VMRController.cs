@@ -307,11 +307,10 @@ namespace Ralvivia.PEXIP.Api.Controllers
             //Templates not yet implemented!
             DateTime notbefore = participant.Meeting.NotBefore;
             // Um 1.su fundina virk, hafa þeir hæft 2 tímum fyrr
-            var decryptedTitle = Encryption.Decrypt(participant.Meeting.Title, participant.Meeting.Id.ToString());
-            if (decryptedTitle.ToLower().Contains("rýni") && participant.Meeting.Customer.Code.ToLower() == "virk")
+            var title = Encryption.Decrypt(participant.Meeting.Title, participant.Meeting.Id.ToString());
+            if (title.ToLower().Contains("rýni") && participant.Meeting.Customer.Code.ToLower() == "virk")
             {               
                 notbefore = notbefore.AddMinutes(-120);
-                var title = decryptedTitle;
                 if (participant.IsHost)
                 {
                     Log.Verbose("Title " + title + ", meetingID " + participant.Meeting.Id.ToString() + ", host " + participant.Name);
@@ -323,7 +322,6 @@ namespace Ralvivia.PEXIP.Api.Controllers
             }
             else
             {
-                var title = Encryption.Decrypt(participant.Meeting.Title, participant.Meeting.Id.ToString());
                 Log.Verbose("Title inniheldur ekki rýni " + title + ", meetingID " + participant.Meeting.Id.ToString());
             }
 
@@ -346,9 +344,6 @@ namespace Ralvivia.PEXIP.Api.Controllers
 
             //DEFAULT dress
             string DefaultTheme = participant.Meeting.Customer.DefaultView;
-            //append meeting title - fjarfundur virk
-            string MeetingTitle;
-            MeetingTitle = Encryption.Decrypt(participant.Meeting.Title, participant.Meeting.Id.ToString());
             string EnableChat = participant.Meeting.Customer.EnableChat ? "yes" : "no";
             string EnableOverlayText = participant.Meeting.Customer.EnableOverlayText ? "1" : "0";
             string tag = "Persephone-" + participant.Meeting.Customer.Code;

@@ -38,7 +38,7 @@ namespace Ralvivia.PEXIP.Api.Models
             foreach (var p in input.Participants)
             {
                 // Each participant is encrypted under its own Id, not the meeting's.
-                this.Participants.Add(new Participant((IParticipantBase)p));
+                this.Participants.Add(new Participant(p));
             }
         }
 
