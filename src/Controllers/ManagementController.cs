@@ -98,13 +98,13 @@ namespace Ralvivia.PEXIP.Api.Controllers
         }
 
         [HttpPost]
-        public void NewCustomer(Customer vmr)
+        public void NewCustomer(Customer newCustomer)
         {
-            if (vmr == null) throw new ArgumentNullException(nameof(vmr));
+            if (newCustomer == null) throw new ArgumentNullException(nameof(newCustomer));
             Customer customer = ApiSecurityHelper.CheckRequestAuthorization(Request, true);
             Log.Verbose("Management - NewCustomer called by management " + customer.Code);
-            vmr.ManagementAPI = false;
-            db.Customers.Add(vmr);
+            newCustomer.ManagementAPI = false;
+            db.Customers.Add(newCustomer);
             db.SaveChanges();
         }
 
@@ -156,7 +156,7 @@ namespace Ralvivia.PEXIP.Api.Controllers
         {
             Customer customer = ApiSecurityHelper.CheckRequestAuthorization(Request, true);
             Log.Verbose("MarkRoomDeleted - NewStock called by customer " + customer.Code + " for customer " + customerCode);
-            var getMyCurrentStockCount = db.RoomStock.Where(rs => rs.Customer.Code == customerCode &&
+            var currentStockCount = db.RoomStock.Where(rs => rs.Customer.Code == customerCode &&
                               rs.AssignedMeeting == null && rs.MarkForDeletion == false && rs.Deleted == false).Count();
             var customerData = db.Customers.Where(ro => ro.Code == customerCode).FirstOrDefault();
             if (customerData == null)
@@ -164,7 +164,7 @@ namespace Ralvivia.PEXIP.Api.Controllers
                 throw ErrorHandling.ExitAndShowError(Request, HttpStatusCode.NotFound, "ERR#06", "The requested item was not found! ");
             }
             var poolSize = customerData.RoomPoolSize;
-            return poolSize - getMyCurrentStockCount;
+            return poolSize - currentStockCount;
 
         }
 
